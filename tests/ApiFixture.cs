@@ -36,6 +36,9 @@ namespace PMS.NetCore.Tests
 
         public Task<JsonElement> Get(string route) => Send(Client, HttpMethod.Get, route, null);
 
+        /// <summary>A call with neither token nor cookie, for the [AllowAnonymous] routes.</summary>
+        public Task<JsonElement> Anonymous(HttpMethod method, string route, object body = null) => Send(Factory.CreateClient(), method, route, body);
+
         public static async Task<JsonElement> Send(HttpClient client, HttpMethod method, string route, object body)
         {
             var response = await client.SendAsync(new HttpRequestMessage(method, route) { Content = body == null ? null : JsonContent.Create(body) });

@@ -17,8 +17,7 @@ namespace PMS.NetCore.Tests
         }
 
         // Fdc_pm_ownerAdd and Fdc_pm_ownerhouseAdd are [AllowAnonymous]: called here without a token.
-        private Task<JsonElement> Anonymous(string action, object body) =>
-            ApiFixture.Send(f.Factory.CreateClient(), HttpMethod.Post, "api/Customer/" + action, body);
+        private Task<JsonElement> Anonymous(string action, object body) => f.Anonymous(HttpMethod.Post, "api/Customer/" + action, body);
 
         [Fact]
         public async Task Owners_EachAddGetsANewId_AndListAndOneReadThemBack()

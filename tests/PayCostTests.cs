@@ -17,12 +17,11 @@ namespace PMS.NetCore.Tests
         }
 
         // The PayCost routes are [AllowAnonymous]: called here without a token.
-        private Task<JsonElement> Anonymous(HttpMethod method, string route, object body = null) =>
-            ApiFixture.Send(f.Factory.CreateClient(), method, "api/PayCost/" + route, body);
+        private Task<JsonElement> Anonymous(HttpMethod method, string route, object body = null) => f.Anonymous(method, "api/PayCost/" + route, body);
 
         private async Task<string> AddOwner(string name, string phone)
         {
-            var added = await ApiFixture.Send(f.Factory.CreateClient(), HttpMethod.Post, "api/Customer/Fdc_pm_ownerAdd", new { ownername = name, firsttel = phone, contractperson = name + "的联系人" });
+            var added = await f.Anonymous(HttpMethod.Post, "api/Customer/Fdc_pm_ownerAdd", new { ownername = name, firsttel = phone, contractperson = name + "的联系人" });
             return added.GetProperty("ownerid").GetString();
         }
 

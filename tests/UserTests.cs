@@ -28,7 +28,7 @@ namespace PMS.NetCore.Tests
         [Fact]
         public async Task Start_AnswersTest()
         {
-            Assert.Equal("success", (await ApiFixture.Send(f.Factory.CreateClient(), HttpMethod.Get, "api/User/Test", null)).GetString());
+            Assert.Equal("success", (await f.Anonymous(HttpMethod.Get, "api/User/Test")).GetString());
         }
 
         [Fact]
