@@ -236,8 +236,13 @@ namespace SqlSugar
         {
             if (!UsesRow(e))
             {
+                var value = Expression.Lambda(e).Compile().DynamicInvoke();
+                if (value == null)
+                {
+                    return "NULL";
+                }
                 var name = "p" + values.Count;
-                values[name] = Evaluate(e);
+                values[name] = value;
                 return "@" + name;
             }
             switch (e)
@@ -251,19 +256,16 @@ namespace SqlSugar
                     return $"({Translate(binary.Left, values)} {logic} {Translate(binary.Right, values)})";
                 case BinaryExpression binary when binary.NodeType is ExpressionType.Equal or ExpressionType.NotEqual:
                     var equal = binary.NodeType == ExpressionType.Equal;
-                    var other = IsNull(binary.Left) ? binary.Right : IsNull(binary.Right) ? binary.Left : null;
-                    if (other != null)
+                    var left = Translate(binary.Left, values);
+                    var right = Translate(binary.Right, values);
+                    if (left == "NULL" || right == "NULL")
                     {
-                        return $"({Translate(other, values)} IS {(equal ? "" : "NOT ")}NULL)";
+                        return $"({(left == "NULL" ? right : left)} IS {(equal ? "" : "NOT ")}NULL)";
                     }
-                    return $"({Translate(binary.Left, values)} {(equal ? "=" : "<>")} {Translate(binary.Right, values)})";
+                    return $"({left} {(equal ? "=" : "<>")} {right})";
             }
             throw new NotSupportedException("The SqlSugar stand-in cannot turn this into SQL: " + e);
         }
-
-        private static bool IsNull(Expression e) => !UsesRow(e) && Evaluate(e) == null;
-
-        private static object Evaluate(Expression e) => Expression.Lambda(e).Compile().DynamicInvoke();
 
         private static bool UsesRow(Expression e)
         {
