@@ -462,7 +462,15 @@ namespace PMS.NetCore.Controllers
             {
                 return Json("员工信息不存在，不能修改");
             }
-            item = users;
+            item.UserID = users.UserID ?? item.UserID;
+            item.UserName = users.UserName;
+            item.Password = users.Password ?? item.Password;
+            item.DeptCode = users.DeptCode ?? item.DeptCode;
+            item.Mobile = users.Mobile;
+            item.Station = users.Station ?? item.Station;
+            item.Status = users.Status ?? item.Status;
+            item.IsLock = users.IsLock ?? item.IsLock;
+            item.IsSystem = users.IsSystem ?? item.IsSystem;
             var success = manager.Update(item);
             logger.Info(string.Format("【UsersUpdate】success:{0}", success));
             if (success)

@@ -159,7 +159,7 @@ namespace PMS.NetCore.Controllers
         /// <returns></returns>
         private bool ComparePasswords(string storedPassword, string inputPassword)
         {
-            if(storedPassword == string.Empty||inputPassword == string.Empty)
+            if(string.IsNullOrEmpty(storedPassword)||string.IsNullOrEmpty(inputPassword))
             {
                 return false;
             }
@@ -190,11 +190,12 @@ namespace PMS.NetCore.Controllers
         /// <returns></returns>
         private string Encrypt(string datastr, string keystr)
         {
-            DESCryptoServiceProvider des = new DESCryptoServiceProvider();
+            using DESCryptoServiceProvider des = new DESCryptoServiceProvider();
             byte[] key = Encoding.ASCII.GetBytes(keystr);
             byte[] data = Encoding.Unicode.GetBytes(datastr);
-            MemoryStream ms = new MemoryStream();
-            CryptoStream cs = new CryptoStream(ms, des.CreateEncryptor(key, key), CryptoStreamMode.Write);
+            using MemoryStream ms = new MemoryStream();
+            using ICryptoTransform encryptor = des.CreateEncryptor(key, key);
+            using CryptoStream cs = new CryptoStream(ms, encryptor, CryptoStreamMode.Write);
             cs.Write(data, 0, data.Length);
             cs.FlushFinalBlock();
 

@@ -87,7 +87,9 @@ namespace PMS.NetCore.Tests
             Assert.Equal("手机号格式不正确", await Say("UsersUpdate", new { StaffCode = "1300", UserName = "张工", Mobile = "139000013" }));
 
             Assert.Equal("修改成功", await Say("UsersUpdate", new { StaffCode = "1300", UserName = "张工程师", Mobile = "13900001300" }));
-            Assert.Equal("张工程师", (await f.Get("api/Organization/GetUsers?staffcode=1300")).GetProperty("UserName").GetString());
+            var updated = await f.Get("api/Organization/GetUsers?staffcode=1300");
+            Assert.Equal("张工程师", updated.GetProperty("UserName").GetString());
+            Assert.Equal("u1300", updated.GetProperty("UserID").GetString()); // a field the update leaves out is kept
             Assert.Equal("员工信息不存在，不能修改", await Say("UsersUpdate", new { StaffCode = "1309", UserName = "甲", Mobile = "13900001309" }));
 
             Assert.Equal("删除成功", await Say("UsersDelete", new { value = "1300" }));
