@@ -159,7 +159,7 @@ namespace PMS.NetCore.Controllers
         /// <returns></returns>
         private bool ComparePasswords(string storedPassword, string inputPassword)
         {
-            if(string.IsNullOrEmpty(storedPassword)||string.IsNullOrEmpty(inputPassword))
+            if(storedPassword.IsNullOrEmpty()||inputPassword.IsNullOrEmpty())
             {
                 return false;
             }
