@@ -79,12 +79,12 @@ namespace PMS.NetCore.Controllers
                     }
                     else
                     {
-                        return Json(new ApiResponse { Code = (int)ApiEumeration.ApiCode.OK, IsSuccess = false, ErrMsg = "帐号已被冻结" });
+                        return Json(new ApiResponse { Code = (int)ApiEnumeration.ApiCode.OK, IsSuccess = false, ErrMsg = "帐号已被冻结" });
                     }
                 }
                 else
                 {
-                    return Json(new ApiResponse { Code = (int)ApiEumeration.ApiCode.OK, IsSuccess = false, ErrMsg = "密码错误" });
+                    return Json(new ApiResponse { Code = (int)ApiEnumeration.ApiCode.OK, IsSuccess = false, ErrMsg = "密码错误" });
                 }
 
                 loginUser.License=new licenseManager().GetList().FirstOrDefault();
@@ -99,14 +99,14 @@ namespace PMS.NetCore.Controllers
                 var tnToken=tokenHelper.CreateToken(payload);
 
                 SetCookies("UserID",JsonConvert.SerializeObject(loginUser.User));
-                ApiResponse result = new ApiResponse { Code = (int)ApiEumeration.ApiCode.OK, IsSuccess = true, ErrMsg = "", Data = loginUser,TnToken=tnToken };
+                ApiResponse result = new ApiResponse { Code = (int)ApiEnumeration.ApiCode.OK, IsSuccess = true, ErrMsg = "", Data = loginUser,TnToken=tnToken };
                 logger.Info("【ValidateUser】登录接口输出："+JsonConvert.SerializeObject(loginUser));
                 //返回登录结果
                 return Json( result );
             }
             else
             {
-                return Json(new ApiResponse { Code = (int)ApiEumeration.ApiCode.OK, IsSuccess = false, ErrMsg = "用户不存在" });
+                return Json(new ApiResponse { Code = (int)ApiEnumeration.ApiCode.OK, IsSuccess = false, ErrMsg = "用户不存在" });
             }
         }
 

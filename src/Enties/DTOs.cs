@@ -31,7 +31,7 @@ namespace Sugar.Enties
         public TnToken TnToken { get; set; }
     }
 
-    public class ApiEumeration
+    public class ApiEnumeration
     {
         public enum ApiCode
         {
