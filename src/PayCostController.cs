@@ -26,7 +26,7 @@ namespace PMS.NetCore.Controllers
         [Route("GetTenantInfo")]
         public JsonResult GetTenantInfo(string phone)
         {
-            ApiResponse entity = new ApiResponse() { Code = 200, IsSuccess = false, ErrMsg = "" };
+            ApiResponse entity = new ApiResponse() { Code = (int)ApiEnumeration.ApiCode.OK, IsSuccess = false, ErrMsg = "" };
             logger.Info($"【GetTenantInfo】输入参数：{phone}");
             if (phone.IsNullOrEmpty())
             {
@@ -78,7 +78,7 @@ namespace PMS.NetCore.Controllers
         [Route("BindTenant")]
         public JsonResult BindTenant([FromBody] BindTenantInput input)
         {
-            ApiResponse entity = new ApiResponse() { Code = 200, IsSuccess = false, ErrMsg = "" };
+            ApiResponse entity = new ApiResponse() { Code = (int)ApiEnumeration.ApiCode.OK, IsSuccess = false, ErrMsg = "" };
             logger.Info($"【BindTenant】输入参数：{JsonConvert.SerializeObject(input)}");
             if (input.Phone.IsNullOrEmpty())
             {
@@ -134,7 +134,7 @@ namespace PMS.NetCore.Controllers
         [Route("GetPaymentInfos")]
         public JsonResult GetPaymentInfos([FromBody] PaymentInput input)
         {
-            ApiResponse entity = new ApiResponse() { Code = 200, IsSuccess = false, ErrMsg = "" };
+            ApiResponse entity = new ApiResponse() { Code = (int)ApiEnumeration.ApiCode.OK, IsSuccess = false, ErrMsg = "" };
             logger.Info($"【BindTenant】输入参数：{JsonConvert.SerializeObject(input)}");
             if (input.WechatOpenID.IsNullOrEmpty())
             {
