@@ -131,8 +131,8 @@ namespace PMS.NetCore.Controllers
           //检验上级公司
             if(model.fathercode !="0")
             {
-                   corps  _corps1 = manager.GetById(model.fathercode);
-                   if(_corps1 == null)
+                   corps  _fatherCorps = manager.GetById(model.fathercode);
+                   if(_fatherCorps == null)
                    {
                           return Json("上级公司不存在，请重新选择");
                    }

@@ -279,8 +279,8 @@ namespace PMS.NetCore.Controllers
             }
             // The parent is looked up in the same table as the record, so business formats form a
             // tree keyed by scode.
-            fdc_pm_operstate fdc_pm_operstate2 = fdc_pm_operstateManager.GetById(dto.fathercode);
-            if (fdc_pm_operstate2 == null)
+            fdc_pm_operstate fatherOperstate = fdc_pm_operstateManager.GetById(dto.fathercode);
+            if (fatherOperstate == null)
             {
                 // For business formats the top-level marker is the digit "0", checked only after
                 // the lookup finds no row. A parent code of "0" is accepted when no record "0"
@@ -334,8 +334,8 @@ namespace PMS.NetCore.Controllers
             {
                 return Json("业态档案不存在");
             }
-            fdc_pm_operstate fdc_pm_operstate2 = fdc_pm_operstateManager.GetById(dto.fathercode);
-            if (fdc_pm_operstate2 == null)
+            fdc_pm_operstate fatherOperstate = fdc_pm_operstateManager.GetById(dto.fathercode);
+            if (fatherOperstate == null)
             {
                 // As on add, a parent that cannot be found is allowed only when its code is "0".
                 if (dto.fathercode != "0")
@@ -679,8 +679,8 @@ namespace PMS.NetCore.Controllers
             }
             else
             {
-                fdc_pm_project fdc_pm_project1 = fdc_pm_projectManager.GetById(dto.fathercode);
-                if (fdc_pm_project1 == null)
+                fdc_pm_project fatherProject = fdc_pm_projectManager.GetById(dto.fathercode);
+                if (fatherProject == null)
                 {
                     return Json("父级项目不存在");
                 }
@@ -734,8 +734,8 @@ namespace PMS.NetCore.Controllers
             }
             else
             {
-                fdc_pm_project fdc_pm_project1 = fdc_pm_projectManager.GetById(dto.fathercode);
-                if (fdc_pm_project1 == null)
+                fdc_pm_project fatherProject = fdc_pm_projectManager.GetById(dto.fathercode);
+                if (fatherProject == null)
                 {
                     return Json("父级项目不存在");
                 }

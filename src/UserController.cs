@@ -145,9 +145,9 @@ namespace PMS.NetCore.Controllers
         public JsonResult GetFuncs([FromBody] SingleParamDTO roleid)
         {
             logger.Info("【GetFuncs】roleid:" + JsonConvert.SerializeObject(roleid));
-            var List = new rolesManager().GetFuncs(roleid.value);
-            logger.Info("【GetFuncs】List:" + JsonConvert.SerializeObject(List));
-            return Json(List);
+            var funcList = new rolesManager().GetFuncs(roleid.value);
+            logger.Info("【GetFuncs】List:" + JsonConvert.SerializeObject(funcList));
+            return Json(funcList);
         }
 
 
