@@ -346,9 +346,7 @@ namespace PMS.NetCore.Controllers
             // Unlike the project update, the whole request object replaces the loaded row. Every
             // column is written from the request, so fields the caller leaves out are saved as
             // whatever the binder left in them, not kept from the stored record.
-            fdc_pm_operstate = dto;
-
-            bool success = fdc_pm_operstateManager.Update(fdc_pm_operstate);
+            bool success = fdc_pm_operstateManager.Update(dto);
             logger.Info(string.Format("【Fdc_pm_operstateUpdate】success:{0}", success));
             if (success)
             {

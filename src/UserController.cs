@@ -163,8 +163,7 @@ namespace PMS.NetCore.Controllers
             {
                 return false;
             }
-            string temp = CreateDbPassword(inputPassword);
-            if (storedPassword == temp)
+            if (storedPassword == CreateDbPassword(inputPassword))
             {
                 return true;
             }
@@ -178,8 +177,7 @@ namespace PMS.NetCore.Controllers
         /// <returns></returns>
         private string CreateDbPassword(string unEncryptPassword)
         {
-            string encryptPassword = Encrypt(unEncryptPassword, EncryptKeyStr);
-            return encryptPassword;
+            return Encrypt(unEncryptPassword, EncryptKeyStr);
         }
 
         /// <summary>
