@@ -364,7 +364,7 @@ namespace PMS.NetCore.Controllers
         public JsonResult GetUsersList(string DeptCode, string staffcode, string username, string station, string issystem, string islock)
         {
             logger.Info("【GetUsersList】DeptCode:" + DeptCode + ",staffcode:" + staffcode + ",username:" + username + ",station:" + station + ",issystem:" + issystem + ",islock:" + islock);
-            var curUser = JsonConvert.DeserializeObject<users>(GetCookies("userid"));
+            var curUser = JsonConvert.DeserializeObject<users>(GetCookies("UserID"));
             
             usersManager manager = new usersManager();
            
