@@ -48,7 +48,7 @@ namespace PMS.NetCore.Controllers
             logger.Info("【GetSettleType】dto:" + dto?.value);
             // An empty or missing code is answered with a message string instead of a record, so
             // callers must tell the two reply shapes apart.
-            if ((dto?.value).IsNullOrEmpty())
+            if (dto == null || dto.value.IsNullOrEmpty())
             {
                 return Json("结算方式编码不能为空");
             }
